@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using NavisionResAllocForm;
+using Xunit;
+using ResAllocForm = NavisionResAllocForm.NavisionResAllocForm;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Drives the real dialog as ShowForm sets it up: each test acts on the open form from a Shown
+/// handler and closes it. Jobs J1 and J2 by resources R1 and R2; R1 has 2 hours left, R2 4.
+/// </summary>
+public class FormTests
+{
+    private static readonly DateTime Date = new DateTime(2026, 12, 14);
+
+    private static ResAllocForm NewForm()
+    {
+        ResAllocForm form = new ResAllocForm();
+        form.CreateTable();
+        form.CreateTableColumn("No", "Job No.", "System.String", "PrimaryKey,Frozen", "");
+        form.CreateTableColumn("Description", "Description", "System.String", "Sizeable", "");
+        form.CreateTableColumn("R1", "Anna", "System.Double", "Editable,AllowDrag", "R1");
+        form.CreateTableColumn("R2", "Ben", "System.Double", "Sizeable,Editable,AllowDrag", "R2");
+        foreach (string[] values in new[] { new[] { "J1", "Roof", "2", "3" }, new[] { "J2", "Kitchen", "4", "1" } })
+        {
+            form.InitNewRow();
+            form.SetRowValue(0, values[0]);
+            form.SetRowValueByColumnName("Description", values[1]);
+            form.SetRowValueByColumnName("R1", values[2]);
+            form.SetRowValue(3, values[3]);
+            form.SaveRecord();
+        }
+        form.AddAvailabilityRecord("R1", "Anna", Date, 2.0);
+        form.AddAvailabilityRecord("R2", "Ben", Date, 4.0);
+        return form;
+    }
+
+    /// <summary>Shows the dialog, runs act on it once it is open, closes it and returns ShowForm's count.</summary>
+    private static int Show(ResAllocForm form, Action<DataGridView> act)
+    {
+        Exception error = null;
+        form.Shown += delegate
+        {
+            try
+            {
+                act((DataGridView) form.Controls["dataGridView1"]);
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
+            form.Close();
+        };
+        int count = form.ShowForm();
+        if (error != null)
+        {
+            ExceptionDispatchInfo.Capture(error).Throw();
+        }
+        return count;
+    }
+
+    /// <summary>Runs act, which opens a modal form; inspects that form once it is up, then closes it.</summary>
+    private static void WhenModal(Action act, Action<Form> inspect)
+    {
+        List<Form> before = Application.OpenForms.Cast<Form>().ToList();
+        Form opened = null;
+        Exception error = null;
+        Timer timer = new Timer();
+        timer.Interval = 50;
+        timer.Tick += delegate
+        {
+            opened = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !before.Contains(f) && f.Visible);
+            if (opened != null)
+            {
+                timer.Stop();
+                try
+                {
+                    inspect(opened);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+                opened.Close();
+            }
+        };
+        timer.Start();
+        act();
+        timer.Dispose();
+        Assert.NotNull(opened);
+        if (error != null)
+        {
+            ExceptionDispatchInfo.Capture(error).Throw();
+        }
+    }
+
+    private static void Edit(DataGridView grid, int row, int column, string text)
+    {
+        grid.CurrentCell = grid[column, row];
+        grid.BeginEdit(true);
+        grid.EditingControl.Text = text;
+        grid.EndEdit();
+    }
+
+    /// <summary>Opens the details dialog and returns its title, then its headers and rows as text.</summary>
+    private static List<string> Details(ResAllocForm form)
+    {
+        List<string> seen = new List<string>();
+        WhenModal(() => ((Button) form.Controls["button2"]).PerformClick(), details =>
+        {
+            DataGridView grid = details.Controls.OfType<DataGridView>().Single();
+            seen.Add(details.Text);
+            seen.Add(string.Join("|", grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText)));
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                seen.Add(string.Join("|", row.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value))));
+            }
+        });
+        return seen;
+    }
+
+    [Fact]
+    public void Job1_ShowFormBuildsOneGridColumnPerTableColumnAndBindsTheRows()
+    {
+        ResAllocForm form = NewForm();
+        Show(form, grid =>
+        {
+            Assert.Equal(new[] { "Job No.", "Description", "Anna", "Ben" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+            Assert.Equal(new[] { true, false, false, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Frozen));
+            Assert.Equal(new[] { true, true, false, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.ReadOnly));
+            Assert.Equal(DataGridViewTriState.True, grid.Columns[3].Resizable);
+            Assert.Equal(2, grid.Rows.Count);
+            Assert.Equal("Kitchen", grid[1, 1].Value);
+            Assert.Equal(1.0, grid[3, 1].Value);
+        });
+    }
+
+    [Fact]
+    public void Job2_SameResourceTwiceThrows()
+    {
+        ResAllocForm form = NewForm();
+        Assert.Throws<ConstraintException>(() => form.AddAvailabilityRecord("R1", "Anna", Date, 8.0));
+    }
+
+    [Fact]
+    public void Job3_OpensWithTheHostsCaptionAndDate()
+    {
+        ResAllocForm form = NewForm();
+        form.FormCaption = "Allocation";
+        form.AllocationDate = Date;
+        Show(form, grid =>
+        {
+            Assert.Equal("Allocation", form.Text);
+            Assert.Equal("Allocation Date: " + Date.ToShortDateString(), form.Controls["allocDateLabel"].Text);
+        });
+    }
+
+    [Fact]
+    public void Job4_EditIsLoggedAsReplaceAndLeavesEightMinusTheColumnTotal()
+    {
+        ResAllocForm form = NewForm();
+        form.DetailsFormCaption = "Availability";
+        List<string> details = null;
+        int count = Show(form, grid =>
+        {
+            Edit(grid, 0, 2, "1");
+            details = Details(form);
+        });
+        Assert.Equal(1, count);
+        Assert.Equal("Replace", form.GetAction(0));
+        Assert.Equal("R1|Anna|" + Date + "|3", details[2]);
+    }
+
+    [Fact]
+    public void Job4_EditOverTheRemainingHoursIsRefused()
+    {
+        ResAllocForm form = NewForm();
+        string title = null;
+        int count = Show(form, grid =>
+        {
+            // Add mode tests 2 + 1 against R1's 2 hours left.
+            ((ComboBox) form.Controls["cbAction"]).SelectedIndex = 0;
+            WhenModal(() => Edit(grid, 0, 2, "1"), box => title = box.Text);
+            grid.CancelEdit();
+            Assert.Equal(2.0, grid[2, 0].Value);
+        });
+        Assert.Equal("Error", title);
+        Assert.Equal(0, count);
+    }
+
+    [Fact]
+    public void Job6_OperationBoxSetsTheDropMode()
+    {
+        ResAllocForm form = NewForm();
+        Show(form, grid =>
+        {
+            ComboBox operation = (ComboBox) form.Controls["cbAction"];
+            operation.SelectedIndex = 0;
+            Assert.Equal("Add", form.DropMode);
+            operation.SelectedIndex = 2;
+            Assert.Equal("Split", form.DropMode);
+        });
+    }
+
+    [Fact]
+    public void Job7_DetailsListEachResourceUnderItsCaptions()
+    {
+        ResAllocForm form = NewForm();
+        form.DetailsFormCaption = "Availability";
+        List<string> details = null;
+        Show(form, grid => details = Details(form));
+        Assert.Equal(new[] { "Availability", "No.|Name|Date|Hours Available", "R1|Anna|" + Date + "|2", "R2|Ben|" + Date + "|4" }, details);
+    }
+
+    [Fact]
+    public void Job8_ChangesAreReadBackByZeroBasedPosition()
+    {
+        ResAllocForm form = NewForm();
+        Show(form, grid =>
+        {
+            Edit(grid, 0, 2, "1");
+            Edit(grid, 1, 3, "2");
+        });
+        Assert.Equal(2, form.ChangesCount());
+        Assert.Equal(new[] { "J1", "J1", "R1", "R1", "Replace", "1" }, new[] { form.GetPrimaryKeyValueFrom(0), form.GetPrimaryKeyValueTo(0), form.GetColumnNameFrom(0), form.GetColumnNameTo(0), form.GetAction(0), form.GetValue(0) });
+        Assert.Equal(new[] { "J2", "J2", "R2", "R2", "Replace", "2" }, new[] { form.GetPrimaryKeyValueFrom(1), form.GetPrimaryKeyValueTo(1), form.GetColumnNameFrom(1), form.GetColumnNameTo(1), form.GetAction(1), form.GetValue(1) });
+    }
+
+    [Fact]
+    public void Job9_UseEventsRaisesDataChangedAndLogsNothing()
+    {
+        ResAllocForm form = NewForm();
+        List<string> raised = new List<string>();
+        form.UseEvents = true;
+        form.DataChanged += (keyFrom, keyTo, columnFrom, columnTo, value, action) => raised.Add(string.Join("|", keyFrom, keyTo, columnFrom, columnTo, value, action));
+        int count = Show(form, grid => Edit(grid, 1, 3, "2"));
+        Assert.Equal(new[] { "J2|J2|R2|R2|2|Replace" }, raised);
+        Assert.Equal(0, count);
+    }
+
+    [Fact]
+    public void Job10_ComInterfacesCoverThePublicSurface()
+    {
+        Type type = typeof(ResAllocForm);
+        InterfaceMapping map = type.GetInterfaceMap(typeof(INavisionResAllocForm));
+        IEnumerable<MethodInfo> publicMembers = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(m => !m.Name.EndsWith("_DataChanged"));
+        Assert.Empty(publicMembers.Except(map.TargetMethods));
+        string sourceName = type.GetCustomAttribute<ComSourceInterfacesAttribute>().Value;
+        Type source = Type.GetType(sourceName, true);
+        Assert.Equal(ComInterfaceType.InterfaceIsIDispatch, source.GetCustomAttribute<InterfaceTypeAttribute>().Value);
+        Assert.Equal(typeof(DataChangedEvent).GetMethod("Invoke").GetParameters().Select(p => p.ParameterType), source.GetMethod("DataChanged").GetParameters().Select(p => p.ParameterType));
+    }
+}
