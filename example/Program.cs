@@ -51,7 +51,7 @@ namespace Example
             form.FormCaption = "Resource Allocation";
             form.AllocationDate = DateTime.Today;
             form.DetailsFormCaption = "Resource Availability";
-            form.DetailsButtonText = "Availability &Details";
+            form.DetailsButtonText = "Resource &Hours";
             foreach (string arg in args)
             {
                 if (arg == "events")

@@ -147,15 +147,18 @@ namespace NavisionResAllocForm
                 this.changes.Rows.Add(row);
             }
             // This recomputes the edited column's resource as eight hours minus the column total.
-            // A resource number missing from resourceAvailability makes Find return null here.
+            // A column whose comment is no loaded resource number is skipped.
             if (this.checkAvailability)
             {
                 DataColumnInfo info = this.colDefs[this.dataGridView1.Columns[e.ColumnIndex].DataPropertyName];
                 DataRow row2 = this.resourceAvailability.Rows.Find(info.ColumnComment);
-                row2.BeginEdit();
-                double num = Convert.ToDouble(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
-                row2["AvailableHours"] = 8.0 - num;
-                row2.EndEdit();
+                if (row2 != null)
+                {
+                    row2.BeginEdit();
+                    double num = Convert.ToDouble(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
+                    row2["AvailableHours"] = 8.0 - num;
+                    row2.EndEdit();
+                }
             }
             this.dataGridView1.EndEdit();
         }
@@ -231,7 +234,7 @@ namespace NavisionResAllocForm
                         row = this.resourceAvailability.Rows.Find(info3.ColumnComment);
                         if (row == null)
                         {
-                            MessageBox.Show($"Resource not {info3.ColumnComment} found.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                            MessageBox.Show($"Resource {info3.ColumnComment} not found.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             return;
                         }
                         double num4;
@@ -291,9 +294,8 @@ namespace NavisionResAllocForm
                             defaultView[this.prevCellRowIndex][this.prevCellColumnIndex] = string.Empty;
                             defaultView[this.prevCellRowIndex].EndEdit();
                         }
-                        // The source row's key is read again from the grid, so the logged key pair
-                        // reflects the rows at drop time.
-                        this.toPrimaryKeyValue = this.GetPrimaryKeyValue(this.dataGridView1.Rows[this.prevCellRowIndex]);
+                        // The target row's key is read from the row dropped on.
+                        this.toPrimaryKeyValue = this.GetPrimaryKeyValue(this.dataGridView1.Rows[rowIndex]);
                         this.changedColumnNameFrom = this.dataGridView1.Columns[this.prevCellColumnIndex].DataPropertyName;
                         this.changedColumnNameTo = this.dataGridView1.Columns[columnIndex].DataPropertyName;
                         this.changedPrimaryKeyFrom = this.fromPrimaryKeyValue;
@@ -328,7 +330,7 @@ namespace NavisionResAllocForm
                             DataColumnInfo info4 = this.colDefs[this.changedColumnNameFrom];
                             DataRow row3 = this.resourceAvailability.Rows.Find(info4.ColumnComment);
                             row3.BeginEdit();
-                            row3["AvailableHours"] = 8.0;
+                            row3["AvailableHours"] = 8.0 - Convert.ToDouble(this.dataTable.Compute("SUM([" + info4.ColumnName + "])", ""));
                             row3.EndEdit();
                             DataColumnInfo info5 = this.colDefs[this.changedColumnNameTo];
                             DataRow row4 = this.resourceAvailability.Rows.Find(info5.ColumnComment);
@@ -414,9 +416,8 @@ namespace NavisionResAllocForm
             DataGridView.HitTestInfo info = this.dataGridView1.HitTest(e.X, e.Y);
             int columnIndex = info.ColumnIndex;
             int rowIndex = info.RowIndex;
-            // No drag ever starts from column 0. mouseIsDown is reset after one DoDragDrop, so
-            // each armed press yields at most one drag.
-            if (columnIndex >= 1)
+            // mouseIsDown is reset after one DoDragDrop, so each armed press yields at most one drag.
+            if (columnIndex != -1)
             {
                 if (this.mouseIsDown)
                 {
@@ -724,7 +725,7 @@ namespace NavisionResAllocForm
                         break;
 
                     case "Split":
-                        this.cbAction.SelectedIndex = 0;
+                        this.cbAction.SelectedIndex = 2;
                         break;
                 }
             }
@@ -739,22 +740,23 @@ namespace NavisionResAllocForm
         }
 
         /// <summary>
-        /// The combo box starts on "Replace". The allocation date is shown as set before the dialog
-        /// opened.
+        /// The combo box starts on the drop mode in force, "Replace" unless the host set DropMode.
+        /// The allocation date is shown as set before the dialog opened.
         /// </summary>
         private void Form1_Load(object sender, EventArgs e)
         {
-            this.cbAction.SelectedIndex = 1;
+            this.cbAction.SelectedIndex = this.cbAction.Items.IndexOf(this.dropMode);
             this.allocDateLabel.Text = "Allocation Date: " + this._allocDate.ToShortDateString();
         }
 
         /// <summary>
-        /// ShowDetailsButton is applied only when the form is first shown, so setting it later has
-        /// no effect on an open dialog.
+        /// ShowDetailsButton and DetailsButtonText are applied only when the form is first shown, so
+        /// setting them later has no effect on an open dialog.
         /// </summary>
         private void NavisionResAllocForm_Shown(object sender, EventArgs e)
         {
             this.button2.Visible = this.showDetailsButton;
+            this.button2.Text = this.detailsButtonText;
         }
 
         public bool ShowDetailsButton

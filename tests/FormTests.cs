@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -25,7 +26,7 @@ public class FormTests
         ResAllocForm form = new ResAllocForm();
         form.CreateTable();
         form.CreateTableColumn("No", "Job No.", "System.String", "PrimaryKey,Frozen", "");
-        form.CreateTableColumn("Description", "Description", "System.String", "Sizeable", "");
+        form.CreateTableColumn("Description", "Description", "System.String", "Sizeable,Editable", "");
         form.CreateTableColumn("R1", "Anna", "System.Double", "Editable,AllowDrag", "R1");
         form.CreateTableColumn("R2", "Ben", "System.Double", "Sizeable,Editable,AllowDrag", "R2");
         foreach (string[] values in new[] { new[] { "J1", "Roof", "2", "3" }, new[] { "J2", "Kitchen", "4", "1" } })
@@ -109,6 +110,34 @@ public class FormTests
         grid.EndEdit();
     }
 
+    private static void Call(DataGridView grid, string method, EventArgs e)
+    {
+        typeof(DataGridView).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(grid, new object[] { e });
+    }
+
+    private static Point Center(DataGridView grid, int row, int column)
+    {
+        Rectangle cell = grid.GetCellDisplayRectangle(column, row, false);
+        return new Point(cell.X + (cell.Width / 2), cell.Y + (cell.Height / 2));
+    }
+
+    /// <summary>
+    /// Clicks the source cell and presses on it again, then drops its text on the target cell: the
+    /// drag takes the second press's release. Mono begins an edit on that press, where Windows waits
+    /// for the click that the drag takes, so the edit is cancelled.
+    /// </summary>
+    private static void Drag(DataGridView grid, int fromRow, int fromColumn, int toRow, int toColumn)
+    {
+        MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, Center(grid, fromRow, fromColumn).X, Center(grid, fromRow, fromColumn).Y, 0);
+        Call(grid, "OnMouseDown", press);
+        Call(grid, "OnMouseUp", press);
+        Call(grid, "OnMouseDown", press);
+        Point to = grid.PointToScreen(Center(grid, toRow, toColumn));
+        DataObject data = new DataObject(DataFormats.StringFormat, Convert.ToString(grid[fromColumn, fromRow].Value));
+        Call(grid, "OnDragDrop", new DragEventArgs(data, 0, to.X, to.Y, DragDropEffects.Move, DragDropEffects.Move));
+        grid.CancelEdit();
+    }
+
     /// <summary>Opens the details dialog and returns its title, then its headers and rows as text.</summary>
     private static List<string> Details(ResAllocForm form)
     {
@@ -134,7 +163,7 @@ public class FormTests
         {
             Assert.Equal(new[] { "Job No.", "Description", "Anna", "Ben" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
             Assert.Equal(new[] { true, false, false, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Frozen));
-            Assert.Equal(new[] { true, true, false, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.ReadOnly));
+            Assert.Equal(new[] { true, false, false, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.ReadOnly));
             Assert.Equal(DataGridViewTriState.True, grid.Columns[3].Resizable);
             Assert.Equal(2, grid.Rows.Count);
             Assert.Equal("Kitchen", grid[1, 1].Value);
@@ -150,15 +179,20 @@ public class FormTests
     }
 
     [Fact]
-    public void Job3_OpensWithTheHostsCaptionAndDate()
+    public void Job3_OpensWithTheHostsCaptionDateDropModeAndButtonText()
     {
         ResAllocForm form = NewForm();
         form.FormCaption = "Allocation";
         form.AllocationDate = Date;
+        form.DropMode = "Add";
+        form.DetailsButtonText = "Hours";
         Show(form, grid =>
         {
             Assert.Equal("Allocation", form.Text);
             Assert.Equal("Allocation Date: " + Date.ToShortDateString(), form.Controls["allocDateLabel"].Text);
+            Assert.Equal("Add", form.DropMode);
+            Assert.Equal("Add", form.Controls["cbAction"].Text);
+            Assert.Equal("Hours", form.Controls["button2"].Text);
         });
     }
 
@@ -196,6 +230,27 @@ public class FormTests
     }
 
     [Fact]
+    public void Job5_DragMovesHoursToAnotherJobAndResourceWithinItsRemainingHours()
+    {
+        ResAllocForm form = NewForm();
+        List<string> details = null;
+        string title = null;
+        int count = Show(form, grid =>
+        {
+            // 3 hours of J1 / R2 do not fit into R1's 2 hours left.
+            WhenModal(() => Drag(grid, 0, 3, 1, 2), box => title = box.Text);
+            Assert.Equal(new object[] { 2.0, 3.0, 4.0, 1.0 }, new[] { grid[2, 0].Value, grid[3, 0].Value, grid[2, 1].Value, grid[3, 1].Value });
+            Drag(grid, 1, 3, 0, 2);
+            Assert.Equal(new object[] { 1.0, 3.0, 4.0, 0.0 }, new[] { grid[2, 0].Value, grid[3, 0].Value, grid[2, 1].Value, grid[3, 1].Value });
+            details = Details(form);
+        });
+        Assert.Equal("Error", title);
+        Assert.Equal(1, count);
+        Assert.Equal(new[] { "J2", "J1", "R2", "R1", "Replace", "1" }, new[] { form.GetPrimaryKeyValueFrom(0), form.GetPrimaryKeyValueTo(0), form.GetColumnNameFrom(0), form.GetColumnNameTo(0), form.GetAction(0), form.GetValue(0) });
+        Assert.Equal(new[] { "R1|Anna|" + Date + "|3", "R2|Ben|" + Date + "|5" }, details.Skip(2));
+    }
+
+    [Fact]
     public void Job6_OperationBoxSetsTheDropMode()
     {
         ResAllocForm form = NewForm();
@@ -226,11 +281,12 @@ public class FormTests
         Show(form, grid =>
         {
             Edit(grid, 0, 2, "1");
-            Edit(grid, 1, 3, "2");
+            // A column that is no resource is logged and leaves the availability alone.
+            Edit(grid, 1, 1, "Attic");
         });
         Assert.Equal(2, form.ChangesCount());
         Assert.Equal(new[] { "J1", "J1", "R1", "R1", "Replace", "1" }, new[] { form.GetPrimaryKeyValueFrom(0), form.GetPrimaryKeyValueTo(0), form.GetColumnNameFrom(0), form.GetColumnNameTo(0), form.GetAction(0), form.GetValue(0) });
-        Assert.Equal(new[] { "J2", "J2", "R2", "R2", "Replace", "2" }, new[] { form.GetPrimaryKeyValueFrom(1), form.GetPrimaryKeyValueTo(1), form.GetColumnNameFrom(1), form.GetColumnNameTo(1), form.GetAction(1), form.GetValue(1) });
+        Assert.Equal(new[] { "J2", "J2", "Description", "Description", "Replace", "Attic" }, new[] { form.GetPrimaryKeyValueFrom(1), form.GetPrimaryKeyValueTo(1), form.GetColumnNameFrom(1), form.GetColumnNameTo(1), form.GetAction(1), form.GetValue(1) });
     }
 
     [Fact]
