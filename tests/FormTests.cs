@@ -128,7 +128,8 @@ public class FormTests
     /// </summary>
     private static void Drag(DataGridView grid, int fromRow, int fromColumn, int toRow, int toColumn)
     {
-        MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, Center(grid, fromRow, fromColumn).X, Center(grid, fromRow, fromColumn).Y, 0);
+        Point from = Center(grid, fromRow, fromColumn);
+        MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0);
         Call(grid, "OnMouseDown", press);
         Call(grid, "OnMouseUp", press);
         Call(grid, "OnMouseDown", press);
