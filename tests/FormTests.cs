@@ -139,6 +139,12 @@ public class FormTests
         grid.CancelEdit();
     }
 
+    /// <summary>The logged change at a position: keys, column names, action and value.</summary>
+    private static string[] Change(ResAllocForm form, int position)
+    {
+        return new[] { form.GetPrimaryKeyValueFrom(position), form.GetPrimaryKeyValueTo(position), form.GetColumnNameFrom(position), form.GetColumnNameTo(position), form.GetAction(position), form.GetValue(position) };
+    }
+
     /// <summary>Opens the details dialog and returns its title, then its headers and rows as text.</summary>
     private static List<string> Details(ResAllocForm form)
     {
@@ -247,7 +253,7 @@ public class FormTests
         });
         Assert.Equal("Error", title);
         Assert.Equal(1, count);
-        Assert.Equal(new[] { "J2", "J1", "R2", "R1", "Replace", "1" }, new[] { form.GetPrimaryKeyValueFrom(0), form.GetPrimaryKeyValueTo(0), form.GetColumnNameFrom(0), form.GetColumnNameTo(0), form.GetAction(0), form.GetValue(0) });
+        Assert.Equal(new[] { "J2", "J1", "R2", "R1", "Replace", "1" }, Change(form, 0));
         Assert.Equal(new[] { "R1|Anna|" + Date + "|3", "R2|Ben|" + Date + "|5" }, details.Skip(2));
     }
 
@@ -286,8 +292,8 @@ public class FormTests
             Edit(grid, 1, 1, "Attic");
         });
         Assert.Equal(2, form.ChangesCount());
-        Assert.Equal(new[] { "J1", "J1", "R1", "R1", "Replace", "1" }, new[] { form.GetPrimaryKeyValueFrom(0), form.GetPrimaryKeyValueTo(0), form.GetColumnNameFrom(0), form.GetColumnNameTo(0), form.GetAction(0), form.GetValue(0) });
-        Assert.Equal(new[] { "J2", "J2", "Description", "Description", "Replace", "Attic" }, new[] { form.GetPrimaryKeyValueFrom(1), form.GetPrimaryKeyValueTo(1), form.GetColumnNameFrom(1), form.GetColumnNameTo(1), form.GetAction(1), form.GetValue(1) });
+        Assert.Equal(new[] { "J1", "J1", "R1", "R1", "Replace", "1" }, Change(form, 0));
+        Assert.Equal(new[] { "J2", "J2", "Description", "Description", "Replace", "Attic" }, Change(form, 1));
     }
 
     [Fact]
