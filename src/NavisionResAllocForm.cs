@@ -114,8 +114,8 @@ namespace NavisionResAllocForm
         }
 
         /// <summary>
-        /// The cell's own row and column serve as both source and target. A direct edit is logged
-        /// as a "Replace" of that cell with its new text.
+        /// The cell's own row and column serve as both source and target. A direct edit is logged or
+        /// raised as a "Replace" of that cell with its new text, whatever the drop mode.
         /// </summary>
         private void dataGridView1_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
@@ -131,7 +131,7 @@ namespace NavisionResAllocForm
             {
                 if (this.dataChanged != null)
                 {
-                    this.dataChanged(this.changedPrimaryKeyFrom, this.changedPrimaryKeyTo, this.changedColumnNameFrom, this.changedColumnNameTo, this.changedValue, this.dropMode);
+                    this.dataChanged(this.changedPrimaryKeyFrom, this.changedPrimaryKeyTo, this.changedColumnNameFrom, this.changedColumnNameTo, this.changedValue, "Replace");
                 }
             }
             else
@@ -146,8 +146,9 @@ namespace NavisionResAllocForm
                 row[6] = this.changedValue;
                 this.changes.Rows.Add(row);
             }
-            // This recomputes the edited column's resource as eight hours minus the column total.
-            // A column whose comment is no loaded resource number is skipped.
+            // This recomputes the edited column's resource as eight hours minus the column total, where
+            // a column of empty cells totals 0. A column whose comment is no loaded resource number
+            // is skipped.
             if (this.checkAvailability)
             {
                 DataColumnInfo info = this.colDefs[this.dataGridView1.Columns[e.ColumnIndex].DataPropertyName];
@@ -155,7 +156,8 @@ namespace NavisionResAllocForm
                 if (row2 != null)
                 {
                     row2.BeginEdit();
-                    double num = Convert.ToDouble(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
+                    object sum = this.dataTable.Compute("SUM([" + info.ColumnName + "])", "");
+                    double num = Convert.IsDBNull(sum) ? 0.0 : Convert.ToDouble(sum);
                     row2["AvailableHours"] = 8.0 - num;
                     row2.EndEdit();
                 }
@@ -195,7 +197,9 @@ namespace NavisionResAllocForm
                 {
                     this.mouseIsDown = true;
                     this.dataToDragDrop = this.dataGridView1.CurrentCell.Value.ToString();
-                    this.dragPanelFX.Location = this.dataGridView1.PointToScreen(new Point(e.X, e.Y));
+                    // e.X and e.Y are relative to the cell; the panel is placed in the form's coordinates.
+                    Rectangle cell = this.dataGridView1.GetCellDisplayRectangle(columnIndex, rowIndex, false);
+                    this.dragPanelFX.Location = this.PointToClient(this.dataGridView1.PointToScreen(new Point(cell.X + e.X, cell.Y + e.Y)));
                     this.dragPanelFX.BringToFront();
                     this.dragPanelFX.PanelText = this.dataGridView1.Rows[rowIndex].Cells[columnIndex].Value.ToString();
                     this.dragPanelFX.Visible = true;
@@ -240,12 +244,12 @@ namespace NavisionResAllocForm
                         double num4;
                         // The drag payload is the source cell's text, so it must parse as a number
                         // here. For example, in "Add" mode, dropping 3 onto a cell holding 2 tests
-                        // 5 against the target resource's remaining hours.
+                        // 5 against the target resource's remaining hours; an empty cell holds 0.
                         double num = Convert.ToDouble(data);
                         switch (this.dropMode)
                         {
                             case "Add":
-                                num4 = Convert.ToDouble(defaultView[rowIndex][columnIndex]);
+                                num4 = Convert.IsDBNull(defaultView[rowIndex][columnIndex]) ? 0.0 : Convert.ToDouble(defaultView[rowIndex][columnIndex]);
                                 num += num4;
                                 break;
                         }
@@ -273,7 +277,7 @@ namespace NavisionResAllocForm
                                     break;
 
                                 case "Add":
-                                    double num5 = Convert.ToDouble(defaultView[rowIndex][columnIndex]);
+                                    double num5 = Convert.IsDBNull(defaultView[rowIndex][columnIndex]) ? 0.0 : Convert.ToDouble(defaultView[rowIndex][columnIndex]);
                                     defaultView[rowIndex][columnIndex] = num5 + Convert.ToDouble(data);
                                     break;
                             }
@@ -288,7 +292,7 @@ namespace NavisionResAllocForm
                         if (info2.ColumnDataTypeName == "System.String")
                         {
                             defaultView[rowIndex].BeginEdit();
-                            defaultView[rowIndex][columnIndex] = Convert.ToDouble(data);
+                            defaultView[rowIndex][columnIndex] = data;
                             defaultView[rowIndex].EndEdit();
                             defaultView[this.prevCellRowIndex].BeginEdit();
                             defaultView[this.prevCellRowIndex][this.prevCellColumnIndex] = string.Empty;
@@ -527,10 +531,18 @@ namespace NavisionResAllocForm
                     double num5;
                     row = this.resourceAvailability.Rows.Find(info.ColumnComment);
                     DataView defaultView = ((DataTable) this.dataGridView1.DataSource).DefaultView;
-                    double num = Convert.ToDouble(defaultView[e.RowIndex][e.ColumnIndex]);
+                    double num = Convert.IsDBNull(defaultView[e.RowIndex][e.ColumnIndex]) ? 0.0 : Convert.ToDouble(defaultView[e.RowIndex][e.ColumnIndex]);
+                    double num2;
+                    // An empty entry lowers the hours, and other text that is no number is refused by
+                    // the grid when it stores the cell, so neither is tested against the hours.
+                    if (!double.TryParse(Convert.ToString(e.FormattedValue), out num2))
+                    {
+                        this.dataGridView1.Rows[e.RowIndex].ErrorText = "";
+                        return;
+                    }
                     // An unchanged value passes without the capacity test, so re-confirming a cell
-                    // never fails on a full resource.
-                    if (Convert.ToDouble(defaultView[e.RowIndex][e.ColumnIndex]) == Convert.ToDouble(e.FormattedValue))
+                    // never fails on a full resource. An empty cell holds 0.
+                    if (num == num2)
                     {
                         this.dataGridView1.Rows[e.RowIndex].ErrorText = "";
                         return;
@@ -540,14 +552,19 @@ namespace NavisionResAllocForm
                         this.dataGridView1.Rows[e.RowIndex].ErrorText = "";
                         return;
                     }
-                    double num2 = Convert.ToDouble(e.FormattedValue);
                     switch (this.dropMode)
                     {
                         // In "Add" mode the typed number is added to the current cell value before
                         // comparing. For example, typing 2 over 3 tests 5.
                         case "Add":
-                            num5 = Convert.ToDouble(defaultView[e.RowIndex][e.ColumnIndex]);
+                            num5 = num;
                             num2 += num5;
+                            break;
+
+                        // Otherwise the typed number replaces the cell. The remaining hours already
+                        // leave out its current value, so only the increase is tested.
+                        default:
+                            num2 -= num;
                             break;
                     }
                     if (num2 > Convert.ToDouble(row["AvailableHours"]))

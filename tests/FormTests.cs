@@ -15,7 +15,8 @@ using ResAllocForm = NavisionResAllocForm.NavisionResAllocForm;
 
 /// <summary>
 /// Drives the real dialog as ShowForm sets it up: each test acts on the open form from a Shown
-/// handler and closes it. Jobs J1 and J2 by resources R1 and R2; R1 has 2 hours left, R2 4.
+/// handler and closes it. Jobs J1 and J2 by resources R1 and R2, and J3 with no hours; R1 has 2 hours
+/// left, R2 4.
 /// </summary>
 public class FormTests
 {
@@ -26,7 +27,7 @@ public class FormTests
         ResAllocForm form = new ResAllocForm();
         form.CreateTable();
         form.CreateTableColumn("No", "Job No.", "System.String", "PrimaryKey,Frozen", "");
-        form.CreateTableColumn("Description", "Description", "System.String", "Sizeable,Editable", "");
+        form.CreateTableColumn("Description", "Description", "System.String", "Sizeable,Editable,AllowDrag", "");
         form.CreateTableColumn("R1", "Anna", "System.Double", "Editable,AllowDrag", "R1");
         form.CreateTableColumn("R2", "Ben", "System.Double", "Sizeable,Editable,AllowDrag", "R2");
         foreach (string[] values in new[] { new[] { "J1", "Roof", "2", "3" }, new[] { "J2", "Kitchen", "4", "1" } })
@@ -38,6 +39,9 @@ public class FormTests
             form.SetRowValue(3, values[3]);
             form.SaveRecord();
         }
+        form.InitNewRow();
+        form.SetRowValue(0, "J3");
+        form.SaveRecord();
         form.AddAvailabilityRecord("R1", "Anna", Date, 2.0);
         form.AddAvailabilityRecord("R2", "Ben", Date, 4.0);
         return form;
@@ -49,13 +53,16 @@ public class FormTests
         Exception error = null;
         form.Shown += delegate
         {
+            DataGridView grid = (DataGridView) form.Controls["dataGridView1"];
             try
             {
-                act((DataGridView) form.Controls["dataGridView1"]);
+                act(grid);
             }
             catch (Exception ex)
             {
+                // A failed step may leave an edit open that would keep the dialog from closing.
                 error = ex;
+                grid.CancelEdit();
             }
             form.Close();
         };
@@ -67,8 +74,8 @@ public class FormTests
         return count;
     }
 
-    /// <summary>Runs act, which opens a modal form; inspects that form once it is up, then closes it.</summary>
-    private static void WhenModal(Action act, Action<Form> inspect)
+    /// <summary>Runs act; inspects and closes a modal form that it opens, and tells whether one opened.</summary>
+    private static bool WhenModal(Action act, Action<Form> inspect)
     {
         List<Form> before = Application.OpenForms.Cast<Form>().ToList();
         Form opened = null;
@@ -95,11 +102,11 @@ public class FormTests
         timer.Start();
         act();
         timer.Dispose();
-        Assert.NotNull(opened);
         if (error != null)
         {
             ExceptionDispatchInfo.Capture(error).Throw();
         }
+        return opened != null;
     }
 
     private static void Edit(DataGridView grid, int row, int column, string text)
@@ -172,7 +179,7 @@ public class FormTests
             Assert.Equal(new[] { true, false, false, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Frozen));
             Assert.Equal(new[] { true, false, false, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.ReadOnly));
             Assert.Equal(DataGridViewTriState.True, grid.Columns[3].Resizable);
-            Assert.Equal(2, grid.Rows.Count);
+            Assert.Equal(3, grid.Rows.Count);
             Assert.Equal("Kitchen", grid[1, 1].Value);
             Assert.Equal(1.0, grid[3, 1].Value);
         });
@@ -211,12 +218,14 @@ public class FormTests
         List<string> details = null;
         int count = Show(form, grid =>
         {
-            Edit(grid, 0, 2, "1");
+            // Lowering J2 from 4 to 3 fits though R1 has only 2 hours left; J3's cell is empty.
+            Assert.False(WhenModal(() => Edit(grid, 1, 2, "3"), box => { }));
+            Edit(grid, 2, 2, "1");
             details = Details(form);
         });
-        Assert.Equal(1, count);
-        Assert.Equal("Replace", form.GetAction(0));
-        Assert.Equal("R1|Anna|" + Date + "|3", details[2]);
+        Assert.Equal(2, count);
+        Assert.Equal("Replace", form.GetAction(1));
+        Assert.Equal("R1|Anna|" + Date + "|2", details[2]);
     }
 
     [Fact]
@@ -250,9 +259,15 @@ public class FormTests
             Drag(grid, 1, 3, 0, 2);
             Assert.Equal(new object[] { 1.0, 3.0, 4.0, 0.0 }, new[] { grid[2, 0].Value, grid[3, 0].Value, grid[2, 1].Value, grid[3, 1].Value });
             details = Details(form);
+            // Add onto J3's empty cell, then text between rows of a text column.
+            ((ComboBox) form.Controls["cbAction"]).SelectedIndex = 0;
+            Drag(grid, 0, 2, 2, 2);
+            form.CheckAvailability = false;
+            Drag(grid, 0, 1, 1, 1);
+            Assert.Equal(new object[] { "", "Roof", 0.0, 1.0 }, new[] { grid[1, 0].Value, grid[1, 1].Value, grid[2, 0].Value, grid[2, 2].Value });
         });
         Assert.Equal("Error", title);
-        Assert.Equal(1, count);
+        Assert.Equal(3, count);
         Assert.Equal(new[] { "J2", "J1", "R2", "R1", "Replace", "1" }, Change(form, 0));
         Assert.Equal(new[] { "R1|Anna|" + Date + "|3", "R2|Ben|" + Date + "|5" }, details.Skip(2));
     }
@@ -302,6 +317,7 @@ public class FormTests
         ResAllocForm form = NewForm();
         List<string> raised = new List<string>();
         form.UseEvents = true;
+        form.DropMode = "Add";
         form.DataChanged += (keyFrom, keyTo, columnFrom, columnTo, value, action) => raised.Add(string.Join("|", keyFrom, keyTo, columnFrom, columnTo, value, action));
         int count = Show(form, grid => Edit(grid, 1, 3, "2"));
         Assert.Equal(new[] { "J2|J2|R2|R2|2|Replace" }, raised);
