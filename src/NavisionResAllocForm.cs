@@ -156,8 +156,7 @@ namespace NavisionResAllocForm
                 if (row2 != null)
                 {
                     row2.BeginEdit();
-                    object sum = this.dataTable.Compute("SUM([" + info.ColumnName + "])", "");
-                    double num = Convert.IsDBNull(sum) ? 0.0 : Convert.ToDouble(sum);
+                    double num = this.GetHours(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
                     row2["AvailableHours"] = 8.0 - num;
                     row2.EndEdit();
                 }
@@ -249,7 +248,7 @@ namespace NavisionResAllocForm
                         switch (this.dropMode)
                         {
                             case "Add":
-                                num4 = Convert.IsDBNull(defaultView[rowIndex][columnIndex]) ? 0.0 : Convert.ToDouble(defaultView[rowIndex][columnIndex]);
+                                num4 = this.GetHours(defaultView[rowIndex][columnIndex]);
                                 num += num4;
                                 break;
                         }
@@ -277,7 +276,7 @@ namespace NavisionResAllocForm
                                     break;
 
                                 case "Add":
-                                    double num5 = Convert.IsDBNull(defaultView[rowIndex][columnIndex]) ? 0.0 : Convert.ToDouble(defaultView[rowIndex][columnIndex]);
+                                    double num5 = this.GetHours(defaultView[rowIndex][columnIndex]);
                                     defaultView[rowIndex][columnIndex] = num5 + Convert.ToDouble(data);
                                     break;
                             }
@@ -528,10 +527,9 @@ namespace NavisionResAllocForm
                 DataRow row;
                 if (this.checkAvailability)
                 {
-                    double num5;
                     row = this.resourceAvailability.Rows.Find(info.ColumnComment);
                     DataView defaultView = ((DataTable) this.dataGridView1.DataSource).DefaultView;
-                    double num = Convert.IsDBNull(defaultView[e.RowIndex][e.ColumnIndex]) ? 0.0 : Convert.ToDouble(defaultView[e.RowIndex][e.ColumnIndex]);
+                    double num = this.GetHours(defaultView[e.RowIndex][e.ColumnIndex]);
                     double num2;
                     // An empty entry lowers the hours, and other text that is no number is refused by
                     // the grid when it stores the cell, so neither is tested against the hours.
@@ -557,8 +555,7 @@ namespace NavisionResAllocForm
                         // In "Add" mode the typed number is added to the current cell value before
                         // comparing. For example, typing 2 over 3 tests 5.
                         case "Add":
-                            num5 = num;
-                            num2 += num5;
+                            num2 += num;
                             break;
 
                         // Otherwise the typed number replaces the cell. The remaining hours already
@@ -577,6 +574,14 @@ namespace NavisionResAllocForm
                     this.dataGridView1.Rows[e.RowIndex].ErrorText = "";
                 }
             }
+        }
+
+        /// <summary>
+        /// An hours cell or column total that is empty holds 0 hours.
+        /// </summary>
+        private double GetHours(object value)
+        {
+            return Convert.IsDBNull(value) ? 0.0 : Convert.ToDouble(value);
         }
 
         /// <summary>
