@@ -156,8 +156,7 @@ namespace NavisionResAllocForm
                 if (row2 != null)
                 {
                     row2.BeginEdit();
-                    double num = this.GetHours(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
-                    row2["AvailableHours"] = 8.0 - num;
+                    row2["AvailableHours"] = 8.0 - this.GetHours(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
                     row2.EndEdit();
                 }
             }
@@ -228,19 +227,17 @@ namespace NavisionResAllocForm
                     }
                     DataView defaultView = ((DataTable) this.dataGridView1.DataSource).DefaultView;
                     string data = (string) e.Data.GetData(DataFormats.StringFormat);
-                    DataColumnInfo info3 = this.colDefs[this.dataGridView1.Columns[info.ColumnIndex].DataPropertyName];
                     DataRow row = null;
                     if (this.checkAvailability)
                     {
                         // A column's comment holds the resource number, which is the key into
                         // resourceAvailability.
-                        row = this.resourceAvailability.Rows.Find(info3.ColumnComment);
+                        row = this.resourceAvailability.Rows.Find(info2.ColumnComment);
                         if (row == null)
                         {
-                            MessageBox.Show($"Resource {info3.ColumnComment} not found.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                            MessageBox.Show($"Resource {info2.ColumnComment} not found.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             return;
                         }
-                        double num4;
                         // The drag payload is the source cell's text, so it must parse as a number
                         // here. For example, in "Add" mode, dropping 3 onto a cell holding 2 tests
                         // 5 against the target resource's remaining hours; an empty cell holds 0.
@@ -248,8 +245,7 @@ namespace NavisionResAllocForm
                         switch (this.dropMode)
                         {
                             case "Add":
-                                num4 = this.GetHours(defaultView[rowIndex][columnIndex]);
-                                num += num4;
+                                num += this.GetHours(defaultView[rowIndex][columnIndex]);
                                 break;
                         }
                         // The capacity check runs only when hours move to another column, i.e.
@@ -276,15 +272,13 @@ namespace NavisionResAllocForm
                                     break;
 
                                 case "Add":
-                                    double num5 = this.GetHours(defaultView[rowIndex][columnIndex]);
-                                    defaultView[rowIndex][columnIndex] = num5 + Convert.ToDouble(data);
+                                    defaultView[rowIndex][columnIndex] = this.GetHours(defaultView[rowIndex][columnIndex]) + Convert.ToDouble(data);
                                     break;
                             }
                             defaultView[rowIndex].EndEdit();
                             // The source cell is cleared only after the target is written, so the
                             // moved value is read from the payload and not from the source.
                             defaultView[this.prevCellRowIndex].BeginEdit();
-                            string str2 = defaultView[this.prevCellRowIndex][this.prevCellColumnIndex].ToString();
                             defaultView[this.prevCellRowIndex][this.prevCellColumnIndex] = 0;
                             defaultView[this.prevCellRowIndex].EndEdit();
                         }
@@ -340,8 +334,7 @@ namespace NavisionResAllocForm
                             row4.BeginEdit();
                             // Remaining capacity is eight hours minus the column's total. For
                             // example, cells of 2.5 and 3 leave 2.5 hours.
-                            double num3 = Convert.ToDouble(this.dataTable.Compute("SUM([" + info5.ColumnName + "])", ""));
-                            row4["AvailableHours"] = 8.0 - num3;
+                            row4["AvailableHours"] = 8.0 - Convert.ToDouble(this.dataTable.Compute("SUM([" + info5.ColumnName + "])", ""));
                             row4.EndEdit();
                         }
                     }
@@ -415,7 +408,6 @@ namespace NavisionResAllocForm
 
         private void dataGridView1_MouseMove(object sender, MouseEventArgs e)
         {
-            Point point = this.dataGridView1.PointToClient(new Point(e.X, e.Y));
             DataGridView.HitTestInfo info = this.dataGridView1.HitTest(e.X, e.Y);
             int columnIndex = info.ColumnIndex;
             int rowIndex = info.RowIndex;
