@@ -152,12 +152,12 @@ namespace NavisionResAllocForm
             if (this.checkAvailability)
             {
                 DataColumnInfo info = this.colDefs[this.dataGridView1.Columns[e.ColumnIndex].DataPropertyName];
-                DataRow row2 = this.resourceAvailability.Rows.Find(info.ColumnComment);
-                if (row2 != null)
+                DataRow resource = this.resourceAvailability.Rows.Find(info.ColumnComment);
+                if (resource != null)
                 {
-                    row2.BeginEdit();
-                    row2["AvailableHours"] = 8.0 - this.GetHours(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
-                    row2.EndEdit();
+                    resource.BeginEdit();
+                    resource["AvailableHours"] = 8.0 - this.GetHours(this.dataTable.Compute("SUM([" + info.ColumnName + "])", ""));
+                    resource.EndEdit();
                 }
             }
             this.dataGridView1.EndEdit();
@@ -218,8 +218,8 @@ namespace NavisionResAllocForm
             }
             if ((rowIndex != this.prevCellRowIndex) || (columnIndex != this.prevCellColumnIndex))
             {
-                DataColumnInfo info2 = this.colDefs[this.dataGridView1.Columns[columnIndex].DataPropertyName];
-                if (info2.AllowDrag && (this.allowDragBetweenColumns || (columnIndex == this.prevCellColumnIndex)))
+                DataColumnInfo targetInfo = this.colDefs[this.dataGridView1.Columns[columnIndex].DataPropertyName];
+                if (targetInfo.AllowDrag && (this.allowDragBetweenColumns || (columnIndex == this.prevCellColumnIndex)))
                 {
                     if (!this.allowDragBetweenRows && (rowIndex != this.prevCellRowIndex))
                     {
@@ -232,20 +232,20 @@ namespace NavisionResAllocForm
                     {
                         // A column's comment holds the resource number, which is the key into
                         // resourceAvailability.
-                        row = this.resourceAvailability.Rows.Find(info2.ColumnComment);
+                        row = this.resourceAvailability.Rows.Find(targetInfo.ColumnComment);
                         if (row == null)
                         {
-                            MessageBox.Show($"Resource {info2.ColumnComment} not found.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                            MessageBox.Show($"Resource {targetInfo.ColumnComment} not found.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             return;
                         }
                         // The drag payload is the source cell's text, so it must parse as a number
                         // here. For example, in "Add" mode, dropping 3 onto a cell holding 2 tests
                         // 5 against the target resource's remaining hours; an empty cell holds 0.
-                        double num = Convert.ToDouble(data);
+                        double hours = Convert.ToDouble(data);
                         switch (this.dropMode)
                         {
                             case "Add":
-                                num += this.GetHours(defaultView[rowIndex][columnIndex]);
+                                hours += this.GetHours(defaultView[rowIndex][columnIndex]);
                                 break;
                         }
                         // The capacity check runs only when hours move to another column, i.e.
@@ -253,7 +253,7 @@ namespace NavisionResAllocForm
                         // unchanged.
                         if (columnIndex != this.prevCellColumnIndex)
                         {
-                            if (num > Convert.ToDouble(row["AvailableHours"]))
+                            if (hours > Convert.ToDouble(row["AvailableHours"]))
                             {
                                 MessageBox.Show("No more hours available for selected resource.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                 return;
@@ -262,7 +262,7 @@ namespace NavisionResAllocForm
                     }
                     if ((rowIndex != -1) && (columnIndex != -1))
                     {
-                        if ((info2.ColumnDataTypeName == "System.Double") || (info2.ColumnDataTypeName == "System.Decimal") || (info2.ColumnDataTypeName == "System.Int32"))
+                        if ((targetInfo.ColumnDataTypeName == "System.Double") || (targetInfo.ColumnDataTypeName == "System.Decimal") || (targetInfo.ColumnDataTypeName == "System.Int32"))
                         {
                             defaultView[rowIndex].BeginEdit();
                             switch (this.dropMode)
@@ -282,7 +282,7 @@ namespace NavisionResAllocForm
                             defaultView[this.prevCellRowIndex][this.prevCellColumnIndex] = 0;
                             defaultView[this.prevCellRowIndex].EndEdit();
                         }
-                        if (info2.ColumnDataTypeName == "System.String")
+                        if (targetInfo.ColumnDataTypeName == "System.String")
                         {
                             defaultView[rowIndex].BeginEdit();
                             defaultView[rowIndex][columnIndex] = data;
@@ -311,31 +311,31 @@ namespace NavisionResAllocForm
                         }
                         else
                         {
-                            DataRow row2 = this.changes.NewRow();
-                            row2[1] = this.changedPrimaryKeyFrom;
-                            row2[2] = this.changedPrimaryKeyTo;
-                            row2[3] = this.changedColumnNameFrom;
-                            row2[4] = this.changedColumnNameTo;
-                            row2[5] = this.dropMode;
-                            row2[6] = data;
-                            this.changes.Rows.Add(row2);
+                            DataRow change = this.changes.NewRow();
+                            change[1] = this.changedPrimaryKeyFrom;
+                            change[2] = this.changedPrimaryKeyTo;
+                            change[3] = this.changedColumnNameFrom;
+                            change[4] = this.changedColumnNameTo;
+                            change[5] = this.dropMode;
+                            change[6] = data;
+                            this.changes.Rows.Add(change);
                         }
                         // The availability of both resources is refreshed only after a
                         // cross-column move. Same-column moves keep the column sum unchanged.
                         if ((columnIndex != this.prevCellColumnIndex) && this.checkAvailability)
                         {
-                            DataColumnInfo info4 = this.colDefs[this.changedColumnNameFrom];
-                            DataRow row3 = this.resourceAvailability.Rows.Find(info4.ColumnComment);
-                            row3.BeginEdit();
-                            row3["AvailableHours"] = 8.0 - Convert.ToDouble(this.dataTable.Compute("SUM([" + info4.ColumnName + "])", ""));
-                            row3.EndEdit();
-                            DataColumnInfo info5 = this.colDefs[this.changedColumnNameTo];
-                            DataRow row4 = this.resourceAvailability.Rows.Find(info5.ColumnComment);
-                            row4.BeginEdit();
+                            DataColumnInfo fromInfo = this.colDefs[this.changedColumnNameFrom];
+                            DataRow fromResource = this.resourceAvailability.Rows.Find(fromInfo.ColumnComment);
+                            fromResource.BeginEdit();
+                            fromResource["AvailableHours"] = 8.0 - Convert.ToDouble(this.dataTable.Compute("SUM([" + fromInfo.ColumnName + "])", ""));
+                            fromResource.EndEdit();
+                            DataColumnInfo toInfo = this.colDefs[this.changedColumnNameTo];
+                            DataRow toResource = this.resourceAvailability.Rows.Find(toInfo.ColumnComment);
+                            toResource.BeginEdit();
                             // Remaining capacity is eight hours minus the column's total. For
                             // example, cells of 2.5 and 3 leave 2.5 hours.
-                            row4["AvailableHours"] = 8.0 - Convert.ToDouble(this.dataTable.Compute("SUM([" + info5.ColumnName + "])", ""));
-                            row4.EndEdit();
+                            toResource["AvailableHours"] = 8.0 - Convert.ToDouble(this.dataTable.Compute("SUM([" + toInfo.ColumnName + "])", ""));
+                            toResource.EndEdit();
                         }
                     }
                 }
@@ -384,8 +384,8 @@ namespace NavisionResAllocForm
             DataGridView.HitTestInfo info = this.dataGridView1.HitTest(client.X, client.Y);
             int columnIndex = info.ColumnIndex;
             int rowIndex = info.RowIndex;
-            DataColumnInfo info2 = (columnIndex == -1) ? null : this.colDefs[this.dataGridView1.Columns[columnIndex].DataPropertyName];
-            if ((info2 == null) || !info2.AllowDrag || (rowIndex == -1))
+            DataColumnInfo targetInfo = (columnIndex == -1) ? null : this.colDefs[this.dataGridView1.Columns[columnIndex].DataPropertyName];
+            if ((targetInfo == null) || !targetInfo.AllowDrag || (rowIndex == -1))
             {
                 this.dragPanelFX.GlassColor = Color.Red;
             }
@@ -521,18 +521,18 @@ namespace NavisionResAllocForm
                 {
                     row = this.resourceAvailability.Rows.Find(info.ColumnComment);
                     DataView defaultView = ((DataTable) this.dataGridView1.DataSource).DefaultView;
-                    double num = this.GetHours(defaultView[e.RowIndex][e.ColumnIndex]);
-                    double num2;
+                    double current = this.GetHours(defaultView[e.RowIndex][e.ColumnIndex]);
+                    double hours;
                     // An empty entry lowers the hours, and other text that is no number is refused by
                     // the grid when it stores the cell, so neither is tested against the hours.
-                    if (!double.TryParse(Convert.ToString(e.FormattedValue), out num2))
+                    if (!double.TryParse(Convert.ToString(e.FormattedValue), out hours))
                     {
                         this.dataGridView1.Rows[e.RowIndex].ErrorText = "";
                         return;
                     }
                     // An unchanged value passes without the capacity test, so re-confirming a cell
                     // never fails on a full resource. An empty cell holds 0.
-                    if (num == num2)
+                    if (current == hours)
                     {
                         this.dataGridView1.Rows[e.RowIndex].ErrorText = "";
                         return;
@@ -547,16 +547,16 @@ namespace NavisionResAllocForm
                         // In "Add" mode the typed number is added to the current cell value before
                         // comparing. For example, typing 2 over 3 tests 5.
                         case "Add":
-                            num2 += num;
+                            hours += current;
                             break;
 
                         // Otherwise the typed number replaces the cell. The remaining hours already
                         // leave out its current value, so only the increase is tested.
                         default:
-                            num2 -= num;
+                            hours -= current;
                             break;
                     }
-                    if (num2 > Convert.ToDouble(row["AvailableHours"]))
+                    if (hours > Convert.ToDouble(row["AvailableHours"]))
                     {
                         MessageBox.Show("No more hours available for selected resource.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         this.dataGridView1.CancelEdit();
