@@ -435,15 +435,15 @@ namespace NavisionResAllocForm
             this.dataGridView1.Columns.Clear();
             foreach (DataColumn column in this.dataTable.Columns)
             {
-                int num = this.dataGridView1.Columns.Add(column.ColumnName, column.Caption);
-                this.dataGridView1.Columns[num].DataPropertyName = column.ColumnName;
-                this.dataGridView1.Columns[num].HeaderText = column.Caption;
+                int index = this.dataGridView1.Columns.Add(column.ColumnName, column.Caption);
+                this.dataGridView1.Columns[index].DataPropertyName = column.ColumnName;
+                this.dataGridView1.Columns[index].HeaderText = column.Caption;
                 DataColumnInfo info = this.colDefs[column.ColumnName];
-                this.dataGridView1.Columns[num].Frozen = info.Frozen;
-                this.dataGridView1.Columns[num].ReadOnly = !info.Editable;
+                this.dataGridView1.Columns[index].Frozen = info.Frozen;
+                this.dataGridView1.Columns[index].ReadOnly = !info.Editable;
                 if (info.Sizeable)
                 {
-                    this.dataGridView1.Columns[num].Resizable = DataGridViewTriState.True;
+                    this.dataGridView1.Columns[index].Resizable = DataGridViewTriState.True;
                 }
             }
             this.dataGridView1.DataSource = this.dataTable;
@@ -757,7 +757,7 @@ namespace NavisionResAllocForm
         /// The combo box starts on the drop mode in force, "Replace" unless the host set DropMode.
         /// The allocation date is shown as set before the dialog opened.
         /// </summary>
-        private void Form1_Load(object sender, EventArgs e)
+        private void NavisionResAllocForm_Load(object sender, EventArgs e)
         {
             this.cbAction.SelectedIndex = this.cbAction.Items.IndexOf(this.dropMode);
             this.allocDateLabel.Text = "Allocation Date: " + this._allocDate.ToShortDateString();
@@ -936,7 +936,7 @@ namespace NavisionResAllocForm
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Form1";
             this.Shown += new System.EventHandler(this.NavisionResAllocForm_Shown);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.NavisionResAllocForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();

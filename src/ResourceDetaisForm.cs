@@ -26,8 +26,8 @@ namespace NavisionResAllocForm
                 this.dataGridView1.Columns.Clear();
                 foreach (DataColumn column in value.Columns)
                 {
-                    int num = this.dataGridView1.Columns.Add(column.ColumnName, column.Caption);
-                    this.dataGridView1.Columns[num].DataPropertyName = column.ColumnName;
+                    int index = this.dataGridView1.Columns.Add(column.ColumnName, column.Caption);
+                    this.dataGridView1.Columns[index].DataPropertyName = column.ColumnName;
                 }
                 this.dataGridView1.DataSource = value;
             }
