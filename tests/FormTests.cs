@@ -170,7 +170,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job1_ShowFormBuildsOneGridColumnPerTableColumnAndBindsTheRows()
+    public void ShowFormBuildsOneGridColumnPerTableColumnAndBindsTheRows()
     {
         ResAllocForm form = NewForm();
         Show(form, grid =>
@@ -186,14 +186,14 @@ public class FormTests
     }
 
     [Fact]
-    public void Job2_SameResourceTwiceThrows()
+    public void SameResourceTwiceThrows()
     {
         ResAllocForm form = NewForm();
         Assert.Throws<ConstraintException>(() => form.AddAvailabilityRecord("R1", "Anna", Date, 8.0));
     }
 
     [Fact]
-    public void Job3_OpensWithTheHostsCaptionDateDropModeAndButtonText()
+    public void OpensWithTheHostsCaptionDateDropModeAndButtonText()
     {
         ResAllocForm form = NewForm();
         form.FormCaption = "Allocation";
@@ -211,7 +211,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job4_EditIsLoggedAsReplaceAndLeavesEightMinusTheColumnTotal()
+    public void EditIsLoggedAsReplaceAndLeavesEightMinusTheColumnTotal()
     {
         ResAllocForm form = NewForm();
         form.DetailsFormCaption = "Availability";
@@ -229,7 +229,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job4_EditOverTheRemainingHoursIsRefused()
+    public void EditOverTheRemainingHoursIsRefused()
     {
         ResAllocForm form = NewForm();
         string title = null;
@@ -246,7 +246,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job5_DragMovesHoursToAnotherJobAndResourceWithinItsRemainingHours()
+    public void DragMovesHoursToAnotherJobAndResourceWithinItsRemainingHours()
     {
         ResAllocForm form = NewForm();
         List<string> details = null;
@@ -273,7 +273,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job6_OperationBoxSetsTheDropMode()
+    public void OperationBoxSetsTheDropMode()
     {
         ResAllocForm form = NewForm();
         Show(form, grid =>
@@ -287,7 +287,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job7_DetailsListEachResourceUnderItsCaptions()
+    public void DetailsListEachResourceUnderItsCaptions()
     {
         ResAllocForm form = NewForm();
         form.DetailsFormCaption = "Availability";
@@ -297,7 +297,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job8_ChangesAreReadBackByZeroBasedPosition()
+    public void ChangesAreReadBackByZeroBasedPosition()
     {
         ResAllocForm form = NewForm();
         Show(form, grid =>
@@ -312,7 +312,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job9_UseEventsRaisesDataChangedAndLogsNothing()
+    public void UseEventsRaisesDataChangedAndLogsNothing()
     {
         ResAllocForm form = NewForm();
         List<string> raised = new List<string>();
@@ -325,7 +325,7 @@ public class FormTests
     }
 
     [Fact]
-    public void Job10_ComInterfacesCoverThePublicSurface()
+    public void ComInterfacesCoverThePublicSurface()
     {
         Type type = typeof(ResAllocForm);
         InterfaceMapping map = type.GetInterfaceMap(typeof(INavisionResAllocForm));
